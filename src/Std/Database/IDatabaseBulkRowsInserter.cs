@@ -1,0 +1,11 @@
+using System.Data;
+
+namespace StdLib.Database
+{
+    public interface IDatabaseBulkRowsInserter
+    {
+        void Insert( DataRow[] aoRows );
+        void Insert( DataTable aoTblRows );
+        DataRow CreateRow();
+    }
+}

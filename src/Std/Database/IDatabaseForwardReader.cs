@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace StdLib.Database
+{
+    public interface IDatabaseForwardReader
+    {
+        void Dispose();
+        object this[string sColName] { get; }
+        object this[int sColIdx] { get; }
+        int NumColumns { get; }
+        IReadOnlyList<string> ColumnNames { get; }
+        bool ContainsColumn( string sColumnName );
+        bool ReadNext();
+    }
+}

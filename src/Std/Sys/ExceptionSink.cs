@@ -1,0 +1,6 @@
+using System;
+
+namespace StdLib.Sys
+{
+    public delegate void ExceptionSink( System.Exception e );
+}

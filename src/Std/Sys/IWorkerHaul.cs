@@ -1,0 +1,8 @@
+namespace StdLib.Sys
+{
+    public interface IWorkerHaul
+    {
+        void HaulWorkerFunction();
+        void SetAbortFlag( bool bFlag );
+    }
+}
