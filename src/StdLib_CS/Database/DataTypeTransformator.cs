@@ -36,7 +36,7 @@ namespace StdLib.Database
             else if (oVal is decimal) { return (double)((double)((decimal)oVal)); }
             else if (oVal is SqlBoolean) { return ((SqlBoolean)oVal).IsTrue; }
             else if (oVal is SqlDateTime) { return ((SqlDateTime)oVal).Value; }
-            else if (oVal is DBNull) { return null; }
+            else if (oVal == null || oVal is DBNull) { return null; }
             throw new Exception("Error in DataTypeTransformator.ToMajorType(): unsupported type.");
         }
     }

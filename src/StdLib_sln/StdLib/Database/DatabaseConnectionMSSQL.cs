@@ -16,7 +16,7 @@ namespace StdLib.Database {
 		}
 
 		internal DatabaseConnectionMSSQL( DatabaseConnectionSpec oDatabaseConnectionSpec ) {
-			if (oDatabaseConnectionSpec.DatabaseType != eDatabaseType.MicrosoftSQLServer)
+			if (oDatabaseConnectionSpec.DatabaseType != DatabaseConnectionSpec.DatabaseTypeEnum.MSSQL)
 				throw new System.Exception( "Error in DatabaseConnectionMSSQL constructor: ConnectionSpec.DatabaseType mismatch in the argument." );
 			if (string.IsNullOrWhiteSpace( oDatabaseConnectionSpec.SourceName ))
 				throw new System.Exception( "Error in DatabaseConnectionMSSQL constructor: ConnectionSpec.SourceName (server, file, etc.) argument is blank/empty." );
