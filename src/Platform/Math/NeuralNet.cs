@@ -104,9 +104,9 @@ namespace StdLib.Math
 
                                 // Delete content of tables in database for specified neural network name (this will allow to overwrite 
                                 // a database record for a specific network name with a new content)
-                                oDbCon.ExecuteNonQuery("delete from NeuronSynapses where NetworkName = " + SqlText(sNeuralNetName));
-                                oDbCon.ExecuteNonQuery("delete from NeuronParameters where NetworkName = " + SqlText(sNeuralNetName));
-                                oDbCon.ExecuteNonQuery("delete from NeuronList where NetworkName = " + SqlText(sNeuralNetName));
+                                oDbCon.ExecuteNonQuery("delete from NeuronSynapses where NetworkID in (select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName) + ")");
+                                oDbCon.ExecuteNonQuery("delete from NeuronParameters where NetworkID in (select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName) + ")");
+                                oDbCon.ExecuteNonQuery("delete from NeuronList where NetworkID in (select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName) + ")");
                                 oDbCon.ExecuteNonQuery("delete from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName));
 
                                 // Add network name to the database
@@ -117,7 +117,7 @@ namespace StdLib.Math
                                 oDbTable.Dispose();
 
                                 // Remember network id that was assigned to this network instance
-                                int iNetworkID = (int)oDbCon.ExecuteScalar("select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName));
+                                int iNetworkID = Convert.ToInt32(oDbCon.ExecuteScalar("select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName)));
 
                                 // provide a dictionary for neuron to index translation
                                 Dictionary<Neuron, int> oNeuronToIndex = new Dictionary<Neuron, int>();
@@ -169,7 +169,6 @@ namespace StdLib.Math
                                 {
                                         for (int i = 0; i < m_aoNeurons[j].NumInputSynapses; i++)
                                         {
-                                                if (m_aoNeurons[j].GetSynapseNeuron(i) != null)
                                                 {
                                                         Neuron oSynapseNeuron = m_aoNeurons[j].GetSynapseNeuron(i);
                                                         oDbTable.AppendNewRow();
@@ -212,21 +211,21 @@ namespace StdLib.Math
                                 oDbCon = oConnectionSpec.CreateConnection();
 
                                 // check if neural network name record is presented  in the database
-                                int iNumRecords = (int)oDbCon.ExecuteScalar("select count(*) from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName));
+                                int iNumRecords = Convert.ToInt32(oDbCon.ExecuteScalar("select count(*) from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName)));
                                 if (iNumRecords <= 0) { throw new Exception("The database do not contain the requested neural network name in the NeuralNetHdr table."); }
                                 if (iNumRecords > 1) { throw new Exception("The database is corrupted - contain more than one entry for requested neural network name in the NeuralNetHdr table."); }
                                 string sNetworkID = oDbCon.ExecuteScalar("select NetworkID from NeuralNetHdr where NetworkName = " + SqlText(sNeuralNetName)).ToString();
 
                                 // load the database records to the local synapse indexes storage
                                 int iNumNeurons;     // number of neurons is not yet known
-                                iNumRecords = (int)oDbCon.ExecuteScalar("select count(*) from NeuronList where NetworkID = " + sNetworkID);
+                                iNumRecords = Convert.ToInt32(oDbCon.ExecuteScalar("select count(*) from NeuronList where NetworkID = " + sNetworkID));
                                 if (iNumRecords <= 0) { throw new Exception("The database do not contain any neurons in the NeuronList table."); }
                                 iNumNeurons = iNumRecords;
                                 Dictionary<int, int>[] aiSynapses = new Dictionary<int, int>[iNumNeurons];
                                 for (int i = 0; i < iNumNeurons; i++) { aiSynapses[i] = new Dictionary<int, int>(); }
                                 IDatabaseForwardReader oDbReader = oDbCon.CreateForwardReader
                                         (
-                                                "select * from NeuronSynapses where NetworkName = " + SqlText(sNeuralNetName)
+                                                "select * from NeuronSynapses where NetworkID = " + sNetworkID
                                         );
                                 while (oDbReader.ReadNext())
                                 {
@@ -245,7 +244,7 @@ namespace StdLib.Math
                                 for (int i = 0; i < iNumNeurons; i++) { adParameterList[i] = new Dictionary<int, double>(); }
                                 oDbReader = oDbCon.CreateForwardReader
                                         (
-                                                "select * from NeuronParameters where NetworkName = " + SqlText(sNeuralNetName)
+                                                "select * from NeuronParameters where NetworkID = " + sNetworkID
                                         );
                                 while (oDbReader.ReadNext())
                                 {
@@ -266,7 +265,7 @@ namespace StdLib.Math
                                 m_aoNeurons = new Neuron[iNumNeurons];
                                 oDbReader = oDbCon.CreateForwardReader
                                         (
-                                                "select * from NeuronList where NetworkName = " + SqlText(sNeuralNetName)
+                                                "select * from NeuronList where NetworkID = " + sNetworkID
                                         );
                                 for (int i = 0; i < iNumNeurons; i++)
                                 {
@@ -296,7 +295,7 @@ namespace StdLib.Math
                                         bool bIsInputNeuron = false;
                                         for (int j = 0; j < aiSynapses[i].Count; j++)
                                         {
-                                                Neuron oUpStreamNeuron = m_aoNeurons[aiSynapses[i][j]];
+                                                Neuron oUpStreamNeuron = (aiSynapses[i][j] < 0) ? null : m_aoNeurons[aiSynapses[i][j]];
                                                 m_aoNeurons[i].SetSynapseNeuron(j, oUpStreamNeuron);
                                                 if (oUpStreamNeuron == null)
                                                 {

@@ -520,7 +520,10 @@ namespace StdLib.Math
 
 				while ((sLine = oStreamReader.ReadLine()) != null)
 				{
-					oV.Add(double.Parse(sLine));
+					foreach (string sNumber in sLine.Split('\t'))
+					{
+						oV.Add(double.Parse(sNumber));
+					}
 				}
 
 				if ((oV.Count < 1) || (oV.Count > mc_iMaxDim))

@@ -15,7 +15,7 @@ namespace StdLib.Text
 		/// <returns></returns>
 		static public DateTime ConvertTimeStdUTC(this string sTime)
 		{
-			return DateTime.ParseExact(sTime, "yyyy-MM-dd~HH-mm-ss.FFFFFFFF", null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+			return DateTime.ParseExact(sTime, "yyyy-MM-dd~HH-mm-ss.FFFFFFF", null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 		}
 
 		#region __STANDARD_FORMAT_TIME_CONVERSIONS__

@@ -7,6 +7,7 @@ using StdLib.IOFiles;
 
 namespace StdLib.Network {
 
+	[Serializable]
 	public class CookiesWrapper : CookieContainer {
 		
 		#region constructors

@@ -143,6 +143,11 @@ namespace StdLib.Network {
                 oHTTPRequest.Method = this.Method;
 
 
+                oHTTPRequest.CookieContainer = this.CookiesWrapper;
+
+                if (_sLogin != null)
+                    oHTTPRequest.Credentials = new NetworkCredential( _sLogin, _sPassword );
+
                 if (this.MethodIsPost) {
                     oHTTPRequest.ContentType = this.ContentType;
                     oHTTPRequest.ContentLength = PostData.Length;
@@ -150,11 +155,6 @@ namespace StdLib.Network {
                     oReqStr.Write( PostData, 0, PostData.Length );
                     oReqStr.Close();
                 }
-
-                oHTTPRequest.CookieContainer = this.CookiesWrapper;
-
-                if (_sLogin != null)
-                    oHTTPRequest.Credentials = new NetworkCredential( _sLogin, _sPassword );
 
                 return oHTTPRequest;
             }
