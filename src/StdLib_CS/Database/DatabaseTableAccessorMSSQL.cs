@@ -42,9 +42,11 @@ namespace StdLib.Database
         /// </summary>
         /// <param name="oConnection">MSQL Connection object.</param>
         /// <param name="sCommand">Database command doing select (table or view) of the data.</param>
-        internal DatabaseTableAccessorMSSQL(SqlConnection oConnection, string sCommand)
+        /// <param name="oTransaction">Pending transaction of the connection, or null.</param>
+        internal DatabaseTableAccessorMSSQL(SqlConnection oConnection, string sCommand, SqlTransaction oTransaction)
         {
             m_oDataAdapter = new SqlDataAdapter(sCommand, oConnection);
+            m_oDataAdapter.SelectCommand.Transaction = oTransaction;
             new SqlCommandBuilder(m_oDataAdapter);
             m_oDataTable = new DataTable();
             m_oDataAdapter.Fill(m_oDataTable);

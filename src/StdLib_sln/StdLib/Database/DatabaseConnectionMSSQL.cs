@@ -56,7 +56,7 @@ namespace StdLib.Database {
 		}
 		public int ExecuteNonQuery( string sCommand ) {
 			CheckReady();
-			SqlCommand oDataCommand = new SqlCommand( sCommand, m_oConnection );
+			SqlCommand oDataCommand = new SqlCommand( sCommand, m_oConnection, m_oTransaction );
 			try {
 				return oDataCommand.ExecuteNonQuery();
 			} finally {
@@ -65,7 +65,7 @@ namespace StdLib.Database {
 		}
 		public object ExecuteScalar( string sCommand ) {
 			CheckReady();
-			SqlCommand oDataCommand = new SqlCommand( sCommand, m_oConnection );
+			SqlCommand oDataCommand = new SqlCommand( sCommand, m_oConnection, m_oTransaction );
 			try {
 				//Result can be null if e.g. the database does not contain any matching values
 				return DataTypeTransformator.ToMajorType( oDataCommand.ExecuteScalar() );
@@ -75,11 +75,11 @@ namespace StdLib.Database {
 		}
 		public IDatabaseForwardReader CreateForwardReader( string sCommand ) {
 			CheckReady();
-			return new DatabaseForwardReaderMSSQL( m_oConnection, sCommand );
+			return new DatabaseForwardReaderMSSQL( m_oConnection, sCommand, m_oTransaction );
 		}
 		public IDatabaseTableAccessor CreateTableAccessor( string sCommand) {
 			CheckReady();
-			return new DatabaseTableAccessorMSSQL( m_oConnection, sCommand );
+			return new DatabaseTableAccessorMSSQL( m_oConnection, sCommand, m_oTransaction );
 		}
 		public IDatabaseBulkRowsInserter CreateDatabaseBulkRowsInserter( string sTable ) {
 			CheckReady();

@@ -16,8 +16,8 @@ namespace StdLib.Database {
 				throw new System.Exception( "Trying to operate on database ForwardReader which is closed." );
 		}
 
-		internal DatabaseForwardReaderMSSQL( System.Data.SqlClient.SqlConnection oConnection, string sCommand ) {
-			SqlCommand oDataCommand = new SqlCommand(sCommand, oConnection);
+		internal DatabaseForwardReaderMSSQL( System.Data.SqlClient.SqlConnection oConnection, string sCommand, SqlTransaction oTransaction ) {
+			SqlCommand oDataCommand = new SqlCommand(sCommand, oConnection, oTransaction);
 			m_oDataReader = oDataCommand.ExecuteReader();
 			oDataCommand.Dispose();
 		}
