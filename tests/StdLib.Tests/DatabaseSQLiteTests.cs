@@ -84,5 +84,27 @@ namespace StdLib.Tests
             Assert.ThrowsAny<Exception>(() => oDb.ExecuteScalar("select V from S"));
             oDb.Dispose();
         }
+
+        [Fact]
+        public void DatabaseConnectionSpec_ConvertsTypeKeysAndChecksArguments()
+        {
+            Assert.Equal("MSSQL", DatabaseConnectionSpec.DatabaseTypeEnumToStringKey(DatabaseConnectionSpec.DatabaseTypeEnum.MSSQL));
+            Assert.Equal(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, DatabaseConnectionSpec.DatabaseTypeStringKeyToEnum("SQLite"));
+            Assert.Contains("unknown string-key", Assert.Throws<Exception>(() => DatabaseConnectionSpec.DatabaseTypeStringKeyToEnum("Oracle")).Message);
+
+            DatabaseConnectionSpec.DatabaseTypeEnum eMSSQL = DatabaseConnectionSpec.DatabaseTypeEnum.MSSQL;
+            Assert.Equal(30, new DatabaseConnectionSpec(eMSSQL, "srv", "db", "user", "pw", 30).TimeOutToConnectSeconds);
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, " ", "pw"));
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", ""));
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", "", "user", "pw", 1));
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", "db", " ", "pw", 1));
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", "db", "user", "pw", -1));
+            Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", "db", true, TimeSpan.FromSeconds(-1)));
+            DatabaseConnectionSpec oOSLogin = new DatabaseConnectionSpec(eMSSQL, "srv", "db", true, 5);
+            Assert.True(oOSLogin.UseOSCurProcCredentials);
+            Assert.Null(oOSLogin.UserName);
+            Exception oError = Assert.Throws<Exception>(() => new DatabaseConnectionSpec(eMSSQL, "srv", "pw").CreateConnection());
+            Assert.Contains("DatabaseName argument is blank", oError.Message);
+        }
     }
 }

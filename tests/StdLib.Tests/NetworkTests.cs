@@ -123,5 +123,22 @@ namespace StdLib.Tests
                 oListener.Close();
             }
         }
+
+        [Fact]
+        public void HTMLWrapperHref_WalksLinksAndLabels()
+        {
+            HTMLWrapper.Href oHref = new HTMLWrapper.Href("<p><a HREF = \" /one \">First</a> text <a class=x href=\"two.html\">Second <b>x</b></a></p>");
+            Assert.Equal(" /one ", oHref.GetLink());
+            Assert.Equal("/one", oHref.GetTrimmedLink());
+            Assert.Equal("First", oHref.GetLabel());
+            Assert.True(oHref.FindNext());
+            Assert.Equal("two.html", oHref.GetLink());
+            Assert.Equal(oHref.HTMLDoc.IndexOf("two.html"), oHref.LinkStart);
+            Assert.Equal("Second ", oHref.GetLabel());
+            Assert.False(oHref.FindNext());
+            Assert.Equal("two.html", oHref.GetLink());
+            Assert.Throws<Exception>(() => new HTMLWrapper.Href("<p>no links</p>"));
+            Assert.Throws<Exception>(() => new HTMLWrapper.Href(""));
+        }
     }
 }
