@@ -224,7 +224,7 @@ namespace StdLib.Stubs.MssqlServer {
 					sCollationsTable = TrimName( oCollations.Groups[1].Value );
 					sText = sText.Remove( oCollations.Index, oCollations.Length );
 				}
-				long lCount = Execute( sText.Trim(), null, bFormatOnly, bKeyInfo, mc_usDoneMore );
+				long lCount = Execute( sText.Trim(), null, bFormatOnly, bKeyInfo );
 				if (sCollationsTable != null)
 					WriteTableCollations( sCollationsTable );
 				byte bCmd = DmlCommand( sText );
@@ -271,9 +271,7 @@ namespace StdLib.Stubs.MssqlServer {
 					aoParams.RemoveAt( 0 );
 					if (aoParams.Count > 0 && aoParams[0].Key == "")
 						aoParams.RemoveAt( 0 );   //@params: the declarations, not needed by SQLite
-					else if (aoParams.Count > 0 && aoParams[0].Key.Equals( "@params", StringComparison.OrdinalIgnoreCase ))
-						aoParams.RemoveAt( 0 );
-					long lCount = Execute( sStatement, aoParams, false, false, mc_usDoneMore );
+					long lCount = Execute( sStatement, aoParams, false, false );
 					byte bCmd = DmlCommand( sStatement );
 					WriteDone( 0xFF, (ushort) (mc_usDoneMore | (bCmd != 0 ? mc_usDoneCount : 0)), bCmd, lCount );
 					m_oOut.Write( (byte) 0x79 );
@@ -385,7 +383,7 @@ namespace StdLib.Stubs.MssqlServer {
 		}
 
 		/// <summary>Runs the statement(s) on SQLite and writes each result set; returns the number of changed rows.</summary>
-		private long Execute( string sStatement, List<KeyValuePair<string, object>> aoParams, bool bFormatOnly, bool bKeyInfo, ushort usDoneStatus ) {
+		private long Execute( string sStatement, List<KeyValuePair<string, object>> aoParams, bool bFormatOnly, bool bKeyInfo ) {
 			if (sStatement == "")
 				return 0;
 			Dictionary<string, Column> oTableColumns = null;
@@ -423,7 +421,7 @@ namespace StdLib.Stubs.MssqlServer {
 							WriteTableNameAndColumnInfo( sTable, aoColumns );
 						foreach (object[] aoRow in aoRows)
 							WriteRow( aoColumns, aoRow );
-						WriteDone( 0xFD, (ushort) (usDoneStatus | mc_usDoneCount), mc_bCmdSelect, aoRows.Count );
+						WriteDone( 0xFD, mc_usDoneMore | mc_usDoneCount, mc_bCmdSelect, aoRows.Count );
 					} while (oReader.NextResult());
 					oReader.Close();
 					return System.Math.Max( oReader.RecordsAffected, 0 );
@@ -618,34 +616,25 @@ namespace StdLib.Stubs.MssqlServer {
 	/// <summary>TYPE_INFO of a parameter or a bulk-load column, and the reading of its values.</summary>
 	internal class TypeInfo {
 		private byte m_bType;
-		private int m_iLength;       //fixed length, or the maximal length of a variable-length type
-		private int m_iLengthSize;   //size of each value's length prefix: 0 (fixed), 1, 2 or 4; 8 for PLP
+		private int m_iLengthSize;   //size of each value's length prefix: 1, 2 or 4; 8 for PLP
 
 		public static TypeInfo Read( byte[] ab, ref int iPos, bool bBulkColumn ) {
 			TypeInfo o = new TypeInfo { m_bType = ab[iPos++] };
 			switch (o.m_bType) {
-				case 0x30: case 0x32: o.m_iLength = 1; break;                      //tinyint, bit
-				case 0x34: o.m_iLength = 2; break;                                 //smallint
-				case 0x38: case 0x3B: case 0x3A: o.m_iLength = 4; break;           //int, real, smalldatetime
-				case 0x7F: case 0x3E: case 0x3D: o.m_iLength = 8; break;           //bigint, float, datetime
 				case 0x26: case 0x68: case 0x6D: case 0x6F:                        //intn, bitn, floatn, datetimen
-					o.m_iLength = ab[iPos++];
+					iPos++;   //maximal length
 					o.m_iLengthSize = 1;
 					break;
-				case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:  //n/var/char, var/binary
-					o.m_iLength = BitConverter.ToUInt16( ab, iPos );
+				case 0xE7: case 0xA5:                                              //nvarchar, varbinary
+					o.m_iLengthSize = BitConverter.ToUInt16( ab, iPos ) == 0xFFFF ? 8 : 2;
 					iPos += 2;
-					if (o.m_bType != 0xA5 && o.m_bType != 0xAD)
+					if (o.m_bType == 0xE7)
 						iPos += 5;   //collation
-					o.m_iLengthSize = o.m_iLength == 0xFFFF ? 8 : 2;
 					break;
-				case 0x63: case 0x23: case 0x22:                                   //ntext, text, image
-					o.m_iLength = BitConverter.ToInt32( ab, iPos );
-					iPos += 4;
-					if (o.m_bType != 0x22)
-						iPos += 5;
+				case 0x63:                                                         //ntext (a long @stmt)
+					iPos += 9;   //maximal length, collation
 					if (bBulkColumn)
-						throw new Exception( "text columns are not supported in bulk load" );
+						throw new Exception( "ntext columns are not supported in bulk load" );
 					o.m_iLengthSize = 4;
 					break;
 				default:
@@ -655,7 +644,7 @@ namespace StdLib.Stubs.MssqlServer {
 		}
 
 		public object ReadValue( byte[] ab, ref int iPos ) {
-			int iLength = m_iLength;
+			int iLength;
 			byte[] abValue;
 			if (m_iLengthSize == 8) {
 				if (BitConverter.ToUInt64( ab, iPos ) == ulong.MaxValue) {
@@ -674,7 +663,7 @@ namespace StdLib.Stubs.MssqlServer {
 			} else {
 				if (m_iLengthSize == 1) iLength = ab[iPos];
 				else if (m_iLengthSize == 2) iLength = BitConverter.ToUInt16( ab, iPos );
-				else if (m_iLengthSize == 4) iLength = BitConverter.ToInt32( ab, iPos );
+				else iLength = BitConverter.ToInt32( ab, iPos );
 				iPos += m_iLengthSize;
 				if ((m_iLengthSize == 1 && iLength == 0) || (m_iLengthSize == 2 && iLength == 0xFFFF) || iLength < 0)
 					return null;
@@ -683,18 +672,16 @@ namespace StdLib.Stubs.MssqlServer {
 				iPos += iLength;
 			}
 			switch (m_bType) {
-				case 0x30: return (int) abValue[0];
-				case 0x32: case 0x68: return abValue[0] != 0;
-				case 0x34: case 0x38: case 0x7F: case 0x26:
+				case 0x68: return abValue[0] != 0;
+				case 0x26:
 					return abValue.Length == 1 ? abValue[0] : abValue.Length == 2 ? BitConverter.ToInt16( abValue, 0 ) : abValue.Length == 4 ? BitConverter.ToInt32( abValue, 0 ) : (object) BitConverter.ToInt64( abValue, 0 );
-				case 0x3B: case 0x3E: case 0x6D:
+				case 0x6D:
 					return abValue.Length == 4 ? BitConverter.ToSingle( abValue, 0 ) : BitConverter.ToDouble( abValue, 0 );
-				case 0x3A: case 0x3D: case 0x6F:
+				case 0x6F:
 					if (abValue.Length == 4)
 						return new DateTime( 1900, 1, 1 ).AddDays( BitConverter.ToUInt16( abValue, 0 ) ).AddMinutes( BitConverter.ToUInt16( abValue, 2 ) );
 					return new DateTime( 1900, 1, 1 ).AddDays( BitConverter.ToInt32( abValue, 0 ) ).AddTicks( (long) System.Math.Round( BitConverter.ToUInt32( abValue, 4 ) * (double) TimeSpan.TicksPerSecond / 300.0 ) );
-				case 0xE7: case 0xEF: case 0x63: return Encoding.Unicode.GetString( abValue );
-				case 0xA7: case 0xAF: case 0x23: return Encoding.GetEncoding( 1252 ).GetString( abValue );
+				case 0xE7: case 0x63: return Encoding.Unicode.GetString( abValue );
 				default: return abValue;
 			}
 		}
