@@ -19,7 +19,7 @@ namespace StdLib.Example
                 vY[i] = 1 + 2 * mX[i, 0] - 3 * mX[i, 1] + (i % 2 == 0 ? 0.01 : -0.01);
             }
             RegresionResult oFit = Regressor.Regress(vY, mX, 1e-9);
-            Console.WriteLine("Regression: intercept (at the averages) {0:F3}, weights {1:F3} {2:F3}, adjusted R2 {3:F4}",
+            Console.WriteLine("Regression: intercept (mean of y, the model being centred) {0:F3}, weights {1:F3} {2:F3}, adjusted R2 {3:F4}",
                 oFit.Intercept, oFit.Parameters[0], oFit.Parameters[1], oFit.R2Adj);
 
             // Downhill-simplex minimum of (x-1)^2 + 10*(y+2)^2
