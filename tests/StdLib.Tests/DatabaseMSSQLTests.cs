@@ -167,11 +167,13 @@ namespace StdLib.Tests
             Assert.Throws<Exception>(() => new DatabaseTablePipeWriter(oDb, "P", new[] { "Seq" }, 1));
             oDb.Dispose();
 
-            IDatabaseConnection oSQLite = new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, Path.GetTempFileName(), "pw").CreateConnection();
+            string sFile = Path.GetTempFileName();
+            IDatabaseConnection oSQLite = new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, sFile, "pw").CreateConnection();
             oSQLite.ExecuteNonQuery("create table P (Seq int)");
             Exception oError = Assert.Throws<Exception>(() => new DatabaseTablePipeWriter(oSQLite, "P", new[] { "Seq" }, 2));
             Assert.Contains("CreateDatabaseBulkRowsInserter() is not implemented", oError.Message);
             oSQLite.Dispose();
+            File.Delete(sFile);
         }
 
         [Fact]

@@ -5,13 +5,8 @@ using Xunit;
 
 namespace StdLib.Tests
 {
-    public class DatabaseSQLiteTests : IDisposable
+    public class DatabaseSQLiteTests : TempFolderTests
     {
-        private readonly string m_sDir = Path.Combine(Path.GetTempPath(), "StdLibSQLite" + Guid.NewGuid().ToString("N"));
-
-        public DatabaseSQLiteTests() { Directory.CreateDirectory(m_sDir); }
-        public void Dispose() { try { Directory.Delete(m_sDir, true); } catch (IOException) { } }
-
         private IDatabaseConnection Open(string sFile, string sPassword = null)
         {
             return new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, Path.Combine(m_sDir, sFile), sPassword ?? "unused").CreateConnection();

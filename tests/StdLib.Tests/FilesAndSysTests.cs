@@ -8,13 +8,8 @@ using Xunit;
 
 namespace StdLib.Tests
 {
-    public class FilesAndSysTests : IDisposable
+    public class FilesAndSysTests : TempFolderTests
     {
-        private readonly string m_sDir = Path.Combine(Path.GetTempPath(), "StdLibFiles" + Guid.NewGuid().ToString("N"));
-
-        public FilesAndSysTests() { Directory.CreateDirectory(m_sDir); }
-        public void Dispose() { Directory.Delete(m_sDir, true); }
-
         private FileInfo Write(string sName, string sText)
         {
             string sPath = Path.Combine(m_sDir, sName);

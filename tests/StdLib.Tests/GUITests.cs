@@ -13,13 +13,8 @@ namespace StdLib.Tests
     public class GUICollection { }
 
     [Collection("GUI")]
-    public class GUITests : IDisposable
+    public class GUITests : TempFolderTests
     {
-        private readonly string m_sDir = Path.Combine(Path.GetTempPath(), "StdLibGUI" + Guid.NewGuid().ToString("N"));
-
-        public GUITests() { Directory.CreateDirectory(m_sDir); }
-        public void Dispose() { Directory.Delete(m_sDir, true); }
-
         /// <summary>Runs the action on the open dialog (found among Application.OpenForms) once it shows.</summary>
         private static string WithDialog(Func<string> delShow, Action<Form> delOnDialog)
         {

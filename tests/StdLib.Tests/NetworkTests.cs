@@ -10,13 +10,8 @@ using Xunit;
 
 namespace StdLib.Tests
 {
-    public class NetworkTests : IDisposable
+    public class NetworkTests : TempFolderTests
     {
-        private readonly string m_sDir = Path.Combine(Path.GetTempPath(), "StdLibNet" + Guid.NewGuid().ToString("N"));
-
-        public NetworkTests() { Directory.CreateDirectory(m_sDir); }
-        public void Dispose() { Directory.Delete(m_sDir, true); }
-
         private static int FreePort()
         {
             TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
