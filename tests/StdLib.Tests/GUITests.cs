@@ -121,6 +121,8 @@ namespace StdLib.Tests
             AppContextNotifyIcon oContext = new AppContextNotifyIcon(SystemIcons.Application, "StdLib", () => { iMenuBuilds++; return aoItems; });
             oContext.EvtOnMouseDouble += () => sDone += "double;";
             NotifyIcon oIcon = (NotifyIcon)typeof(AppContextNotifyIcon).GetField("m_oNotifyIcon", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oContext);
+            bool bIconDisposed = false;
+            oIcon.Disposed += (oSender, oArgs) => bIconDisposed = true;
             string[] asTitles = null;
 
             Timer oTimer = new Timer { Interval = 50 };
@@ -142,6 +144,7 @@ namespace StdLib.Tests
             Application.Run(oContext);
             oTimer.Dispose();
             oContext.Dispose();
+            Assert.True(bIconDisposed);
 
             Assert.Equal(new[] { "Run", "-", "More", "Disabled(off)", "-", "&Exit" }, asTitles);
             Assert.Equal("run;deep;double;", sDone);

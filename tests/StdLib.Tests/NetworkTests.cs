@@ -132,6 +132,10 @@ namespace StdLib.Tests
             Assert.Equal("Second ", oHref.GetLabel());
             Assert.False(oHref.FindNext());
             Assert.Equal("two.html", oHref.GetLink());
+            oHref = new HTMLWrapper.Href("Links: <a href=\"x\">A</a> and <a href=\"y\"");
+            Assert.Equal("x", oHref.GetLink());
+            Assert.Equal("A", oHref.GetLabel());
+            Assert.False(oHref.FindNext());
             Assert.Throws<Exception>(() => new HTMLWrapper.Href("<p>no links</p>"));
             Assert.Throws<Exception>(() => new HTMLWrapper.Href(""));
         }

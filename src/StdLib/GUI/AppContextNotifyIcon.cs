@@ -85,6 +85,7 @@ public class AppContextNotifyIcon : System.Windows.Forms.ApplicationContext
 			m_oTimerShowMenu.Stop();
 			m_oTimerShowMenu.Dispose();
 			if(m_oComponents != null) m_oComponents.Dispose();
+			if(m_oNotifyIcon != null) m_oNotifyIcon.Dispose();
 		}
 	}
 

@@ -103,10 +103,10 @@ namespace StdLib.Network {
 				if (iLinkEnd < 0)
 					return false;
 				int iLabelPos = _sHTMLDoc.IndexOf(_sCloseTag, iLinkEnd);
-				iLabelPos += _sCloseTag.Length;
 				iLinkEnd -=  iLinkStart;
 				if (iLinkEnd <= 0 || iLabelPos < 0)
 					return false;
+				iLabelPos += _sCloseTag.Length;
 
 				int iLabelEnd = _sHTMLDoc.IndexOf(_sOpenTag, iLabelPos);
 				iLabelEnd -= iLabelPos;
