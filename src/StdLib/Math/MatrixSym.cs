@@ -65,7 +65,7 @@ namespace StdLib.Math
 
         public MatrixSym(int iDimMat, string sFileName) : base(iDimMat, iDimMat, sFileName) // creation from matrix file
         {
-            for (int halfOfLen = this.Dim, i = 0; i < halfOfLen; ++i) // check symmetry
+            for (int i = 0; i < this.Dim; ++i) // check symmetry
                 if (m_adV[i] != m_adV[this.GetTransposedIndex(i)])
                     throw new Exception("MatrixSym constructor error: loaded from text file matrix is not symmetric.");
         }
