@@ -6,20 +6,17 @@ using Xunit;
 
 namespace StdLib.Tests
 {
-    public class NeuralNetDatabaseTests : IDisposable
+    public class NeuralNetDatabaseTests : TempFolderTests
     {
-        private readonly string m_sFile = Path.Combine(Path.GetTempPath(), "StdLibNeuralNet" + Guid.NewGuid().ToString("N") + ".db");
         private readonly DatabaseConnectionSpec m_oSpec;
 
         public NeuralNetDatabaseTests()
         {
-            m_oSpec = new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, m_sFile, "netpass");
+            m_oSpec = new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, Path.Combine(m_sDir, "net.db"), "netpass");
             IDatabaseConnection oDb = m_oSpec.CreateConnection();
             oDb.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Platform", "Math", "NeuralNet.sql")));
             oDb.Dispose();
         }
-
-        public void Dispose() { File.Delete(m_sFile); }
 
         [Fact]
         public void SaveToDatabase_ThenLoadByName_GivesTheSameNet()
