@@ -36,6 +36,9 @@ namespace StdLib.Tests
             Exception oError = Assert.Throws<Exception>(() => SerializerWrapper.DeSerialize(Path.Combine(m_sDir, "missing")));
             Assert.Contains("when trying to deserialize", oError.Message);
             Assert.Throws<Exception>(() => SerializerWrapper.Serialize(sFile, new Thread(() => { })));
+            SerializerWrapper.Serialize(sFile, new System.Text.StringBuilder("not a data type"));
+            oError = Assert.Throws<Exception>(() => SerializerWrapper.DeSerialize(sFile));
+            Assert.Contains("System.Text.StringBuilder", oError.Message);
         }
 
         [Fact]
