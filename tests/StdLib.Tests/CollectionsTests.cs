@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using StdLib.Collections;
 using StdLib.Math;
 using Xunit;
@@ -38,6 +39,7 @@ namespace StdLib.Tests
             CfgList oCopy = new CfgList(oList);
             Assert.True(oCopy == oList);
             Assert.True(oCopy.Equals(oList));
+            Assert.Contains(oCopy, new HashSet<CfgList> { oList });
             oCopy.SetNameOfIndex(0, "two");
             Assert.True(oCopy != oList);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using StdLib.Math;
 using StdLib.Sys;
 
 namespace StdLib.Collections
@@ -263,7 +264,10 @@ namespace StdLib.Collections
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int iRes = _sErrorBase.GetHashCode();
+            for ( int iIdx = 0; iIdx < NumElements; iIdx++ )
+                iRes = iRes ^ BinaryOperations.ShiftAndWrap( IndexToKey( iIdx ), iIdx );
+            return iRes;
         }
     }
 }
