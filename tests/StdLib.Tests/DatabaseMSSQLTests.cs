@@ -97,6 +97,7 @@ namespace StdLib.Tests
             oDb.TransactionRollBack();
             oDb.TransactionBegin();
             oTable = oDb.CreateTableAccessor("select * from T where 1=2");
+            Assert.False(oTable.ReadNext());
             oTable.AppendNewRow();
             oTable["Name"] = "e";
             oTable.UpdateSourceTable();

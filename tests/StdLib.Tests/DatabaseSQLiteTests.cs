@@ -44,6 +44,9 @@ namespace StdLib.Tests
             oTable.UpdateSourceTable();
             oTable.Dispose();
             Assert.Equal("a:10.0,c:3.0", oDb.ExecuteScalar("select group_concat(Name || ':' || Val, ',') from (select * from T order by Id)"));
+            oTable = oDb.CreateTableAccessor("select * from T where 1=2");
+            Assert.False(oTable.ReadNext());
+            oTable.Dispose();
 
             oDb.TransactionBegin();
             oDb.ExecuteNonQuery("insert into T (Name, Val) values ('d', 4)");

@@ -235,7 +235,7 @@ namespace StdLib.Database
             this.CheckReady();
             if (m_oDataTable.Rows.Count <= 0)
             {
-                throw new Exception("Cannot move current row-pointer to the next row of a database table because the table is empty.");
+                return false;
             }
             if (m_iCurRow >= m_oDataTable.Rows.Count)
             {
