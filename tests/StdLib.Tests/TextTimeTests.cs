@@ -46,8 +46,9 @@ namespace StdLib.Tests
         public void TimeEx_WritesTimesAndSpans_AndParsesStdUTC()
         {
             DateTime oUtc = new DateTime(2020, 1, 2, 3, 4, 5, 678, DateTimeKind.Utc);
-            Assert.Equal("2020-01-02~03:04:05.67", oUtc.ToString(2));
-            Assert.Equal("2020-01-02~03:04:05", oUtc.ToLocalTime().ToString(0));
+            Assert.Equal("2020-01-02~03-04-05.67", oUtc.ToString(2));
+            Assert.Equal("2020-01-02~03-04-05", oUtc.ToLocalTime().ToString(0));
+            Assert.Equal(oUtc.AddMilliseconds(-8), oUtc.ToString(2).ConvertTimeStdUTC());
             Assert.Throws<Exception>(() => oUtc.ToString(7));
             TimeSpan oSpan = new TimeSpan(1, 2, 3, 4, 567);
             Assert.Equal("93784.567", oSpan.ToString(3));

@@ -37,13 +37,13 @@ namespace StdLib.Text
 
 			switch (iNumSecFractions)
 			{
-				case 0: { sFormat = "yyyy-MM-dd~HH:mm:ss"; break; }
-				case 1: { sFormat = "yyyy-MM-dd~HH:mm:ss.f"; break; }
-				case 2: { sFormat = "yyyy-MM-dd~HH:mm:ss.ff"; break; }
-				case 3: { sFormat = "yyyy-MM-dd~HH:mm:ss.fff"; break; }
-				case 4: { sFormat = "yyyy-MM-dd~HH:mm:ss.ffff"; break; }
-				case 5: { sFormat = "yyyy-MM-dd~HH:mm:ss.fffff"; break; }
-				default: { sFormat = "yyyy-MM-dd~HH:mm:ss.ffffff"; break; }
+				case 0: { sFormat = "yyyy-MM-dd~HH-mm-ss"; break; }
+				case 1: { sFormat = "yyyy-MM-dd~HH-mm-ss.f"; break; }
+				case 2: { sFormat = "yyyy-MM-dd~HH-mm-ss.ff"; break; }
+				case 3: { sFormat = "yyyy-MM-dd~HH-mm-ss.fff"; break; }
+				case 4: { sFormat = "yyyy-MM-dd~HH-mm-ss.ffff"; break; }
+				case 5: { sFormat = "yyyy-MM-dd~HH-mm-ss.fffff"; break; }
+				default: { sFormat = "yyyy-MM-dd~HH-mm-ss.ffffff"; break; }
 			}
 
 			return oTime.ToUniversalTime().ToString(sFormat);
