@@ -146,6 +146,13 @@ namespace StdLib.Tests
             Assert.False(oReader.ReadNext());
             oReader.Dispose();
 
+            oDb.TransactionBegin();
+            oInserter = oDb.CreateDatabaseBulkRowsInserter("B");
+            oInserter.Insert(new[] { oInserter.CreateRow() });
+            Assert.Equal(4, oDb.ExecuteScalar("select count(*) from B"));
+            oDb.TransactionRollBack();
+            Assert.Equal(3, oDb.ExecuteScalar("select count(*) from B"));
+
             Exception oError = Assert.Throws<Exception>(() => oDb.CreateDatabaseBulkRowsInserter("NoSuchTable"));
             Assert.StartsWith("Error in DatabaseBulkRowsInserterMSSQL constructor", oError.Message);
             oDb.Dispose();

@@ -86,6 +86,7 @@ namespace StdLib.Database {
 			try {
 				//Code borrowed form DatabaseTableAccessor to get schema from table specified.
 				SqlDataAdapter oSqlDataAdapter = new SqlDataAdapter( "select * from " + sTable + " where 1=2", m_oConnection );
+				oSqlDataAdapter.SelectCommand.Transaction = m_oTransaction;
 				System.Data.SqlClient.SqlCommandBuilder oSqlCommandBuilder = new SqlCommandBuilder(oSqlDataAdapter);
 				System.Data.DataTable oSchema = new DataTable();
 				oSqlDataAdapter.Fill(oSchema);
@@ -138,7 +139,7 @@ namespace StdLib.Database {
 		}
 		internal SqlBulkCopy CreateSQLBulkCopyObject() {
 			CheckReady();
-			return new SqlBulkCopy(m_oConnection);
+			return new SqlBulkCopy(m_oConnection, SqlBulkCopyOptions.Default, m_oTransaction);
 		}
 	}
 }
