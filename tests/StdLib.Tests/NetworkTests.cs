@@ -136,6 +136,11 @@ namespace StdLib.Tests
             Assert.Equal("x", oHref.GetLink());
             Assert.Equal("A", oHref.GetLabel());
             Assert.False(oHref.FindNext());
+            oHref = new HTMLWrapper.Href("<a href=\"i\"><img src=\"i.png\"></a> <a href=\"y\">Y</a>");
+            Assert.Equal("i", oHref.GetLink());
+            Assert.Equal("", oHref.GetLabel());
+            Assert.True(oHref.FindNext());
+            Assert.Equal("y", oHref.GetLink());
             Assert.Throws<Exception>(() => new HTMLWrapper.Href("<p>no links</p>"));
             Assert.Throws<Exception>(() => new HTMLWrapper.Href(""));
         }

@@ -110,7 +110,7 @@ namespace StdLib.Network {
 
 				int iLabelEnd = _sHTMLDoc.IndexOf(_sOpenTag, iLabelPos);
 				iLabelEnd -= iLabelPos;
-				if (iLabelEnd <= 0)
+				if (iLabelEnd < 0)
 					return false;
 
 				_iLinkStart = iLinkStart;
