@@ -14,7 +14,7 @@ namespace StdLib.Tests
         {
             m_oSpec = new DatabaseConnectionSpec(DatabaseConnectionSpec.DatabaseTypeEnum.SQLite, Path.Combine(m_sDir, "net.db"), "netpass");
             IDatabaseConnection oDb = m_oSpec.CreateConnection();
-            oDb.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Platform", "Math", "NeuralNet.sql")));
+            oDb.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Math", "NeuralNet.sql")));
             oDb.Dispose();
         }
 
