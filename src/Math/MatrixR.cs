@@ -174,12 +174,12 @@ namespace StdLib.Math
             if (iRow < 0 || iRow > this.Dim1)
                 throw new MathException("invalid row position to insert.", MathException.ExceptionTypes.Indexing);
             Matrix oResult = new Matrix(Dim1 + 1, Dim2);
-            for (int i = 0, ot = 0; i <= this.Dim1; ++i)
+            for (int i = 0, iSrcRow = 0; i <= this.Dim1; ++i)
                 if (iRow != i)
                 {
                     for (int j = 0; j < this.Dim2; ++j)
-                        oResult[i, j] = this[ot, j];
-                    ++ot;
+                        oResult[i, j] = this[iSrcRow, j];
+                    ++iSrcRow;
                 }
             for (int j = 0; j < this.Dim2; ++j)
                 oResult[iRow, j] = vVec[j];
@@ -191,12 +191,12 @@ namespace StdLib.Math
             if (iCol < 0 || iCol > this.Dim2)
                 throw new MathException("invalid column position to insert.", MathException.ExceptionTypes.Indexing);
             Matrix oResult = new Matrix(this.Dim1, this.Dim2 + 1);
-            for (int j = 0, ot = 0; j <= this.Dim2; ++j)
+            for (int j = 0, iSrcCol = 0; j <= this.Dim2; ++j)
                 if (iCol != j)
                 {
                     for (int i = 0; i < this.Dim1; ++i)
-                        oResult[i, j] = this[i, ot];
-                    ++ot;
+                        oResult[i, j] = this[i, iSrcCol];
+                    ++iSrcCol;
                 }
             for (int i = 0; i < this.Dim1; ++i)
                 oResult[i, iCol] = vVec[i];
@@ -212,16 +212,16 @@ namespace StdLib.Math
             if (vRow.Dim != this.Dim2 || vCol.Dim != this.Dim1)
                 throw new MathException("invalid size of vectors to insert.", MathException.ExceptionTypes.Dim);
             Matrix oResult = new Matrix(Dim1 + 1, Dim2 + 1);
-            for (int i = 0, ot = 0; i <= this.Dim1; ++i)
+            for (int i = 0, iSrcRow = 0; i <= this.Dim1; ++i)
                 if (i != iRow)
                 {
-                    for (int j = 0, iLocal = 0; j <= this.Dim2; ++j)
-                        oResult[i, j] = j == iCol ? vCol[ot] : this[ot, iLocal++];
-                    ++ot;
+                    for (int j = 0, iSrcCol = 0; j <= this.Dim2; ++j)
+                        oResult[i, j] = j == iCol ? vCol[iSrcRow] : this[iSrcRow, iSrcCol++];
+                    ++iSrcRow;
                 }
-            for (int j = 0, iLocal = 0; j <= this.Dim2; ++j)
+            for (int j = 0, iSrcCol = 0; j <= this.Dim2; ++j)
                 if (j != iCol)
-                    oResult[iRow, j] = vRow[iLocal++];
+                    oResult[iRow, j] = vRow[iSrcCol++];
             oResult[iRow, iCol] = dCross;
             return oResult;
         }

@@ -59,17 +59,17 @@ namespace StdLib.Math
 
         private int Bracket() // see Numerical recepies in C, second edition 1992, pp 402-403
         {
-            double dF_a;
-            double dF_b = F(m_dA);
-            double dF_x = F(m_dB);
-            if (dF_x > dF_b) // bring minimum towards center
+            double dF_U;
+            double dF_A = F(m_dA);
+            double dF_B = F(m_dB);
+            if (dF_B > dF_A) // bring minimum towards center
             {
                 m_dX = m_dA;
                 m_dA = m_dB;
                 m_dB = m_dX;
-                m_dX = dF_b;
-                dF_b = dF_x;
-                dF_x = m_dX;
+                m_dX = dF_A;
+                dF_A = dF_B;
+                dF_B = m_dX;
             }
 
             double dRatioLim = 1.61804; // magic number for the optimal jump
@@ -79,12 +79,12 @@ namespace StdLib.Math
             int iNumIters = 3;
             while (true)
             {
-                if (dF_x <= m_dMinY)
+                if (dF_B <= m_dMinY)
                 {
                     double dTemp = m_dX;
                     m_dX = m_dB;
                     m_dB = dTemp;
-                    m_dMinY = dF_x;
+                    m_dMinY = dF_B;
                     break;
                 }
 
@@ -92,8 +92,8 @@ namespace StdLib.Math
                     throw new Exception("Error: " + "exceded maximum allowed number of objective function evaluations " + "in bracketing (of Brent) minimization procedure.");
 
                 double dU_limit = m_dB + mc_dMagStepLim * (m_dX - m_dB); // first asserted magnitude
-                double dR = (m_dA - m_dB) * (m_dMinY - dF_x);
-                double dQ = (m_dX - m_dB) * (dF_b - dF_x);
+                double dR = (m_dA - m_dB) * (m_dMinY - dF_B);
+                double dQ = (m_dX - m_dB) * (dF_A - dF_B);
                 double dQMinusR = dQ - dR; // sign bit check for parabola fit
                 double dU = System.Math.Abs(dQMinusR) < m_dBrentTolAbs ? dU_limit : // in case of horizontal line direction; avoid division by zero
                     (
@@ -102,64 +102,64 @@ namespace StdLib.Math
 
                 if ((m_dB - dU) * (dU - m_dX) > 0.0)
                 {
-                    dF_a = F(dU);
+                    dF_U = F(dU);
                     ++iNumIters;
-                    if (dF_a < m_dMinY)
+                    if (dF_U < m_dMinY)
                     {
                         m_dA = m_dB;
                         m_dB = m_dX;
                         m_dX = dU;
-                        m_dMinY = dF_a;
+                        m_dMinY = dF_U;
                         break;
                     }
-                    if (dF_a > dF_x)
+                    if (dF_U > dF_B)
                     {
                         m_dX = m_dB;
                         m_dB = dU;
-                        m_dMinY = dF_x;
+                        m_dMinY = dF_B;
                         break;
                     }
                     if (iNumIters >= mc_iMaxNumObjFunEval)
                         throw new Exception("Error: " + "exceded maximum allowed number of objective function evaluations " + "in bracketing (of Brent) minimization procedure.");
                     dU = m_dX + dRatioLim * (m_dX - m_dB);
-                    dF_a = F(dU);
+                    dF_U = F(dU);
                     ++iNumIters;
                 }
                 else if ((m_dX - dU) * (dU - dU_limit) > 0.0)
                 {
-                    dF_a = F(dU);
+                    dF_U = F(dU);
                     ++iNumIters;
-                    if (dF_a < m_dMinY)
+                    if (dF_U < m_dMinY)
                     {
                         if (iNumIters >= mc_iMaxNumObjFunEval)
                             throw new Exception("Error: " + "exceded maximum allowed number of objective function evaluations " + "in bracketing (of Brent) minimization procedure.");
                         m_dB = m_dX;
                         m_dX = dU;
                         dU += dRatioLim * (m_dX - m_dB);
-                        dF_x = m_dMinY;
-                        m_dMinY = dF_a;
-                        dF_a = F(dU);
+                        dF_B = m_dMinY;
+                        m_dMinY = dF_U;
+                        dF_U = F(dU);
                         ++iNumIters;
                     }
                 }
                 else if ((dU - dU_limit) * (dU_limit - m_dX) >= 0.0)
                 {
                     dU = dU_limit;
-                    dF_a = F(dU);
+                    dF_U = F(dU);
                     ++iNumIters;
                 }
                 else
                 {
                     dU = m_dX + dRatioLim * (m_dX - m_dB);
-                    dF_a = F(dU);
+                    dF_U = F(dU);
                     ++iNumIters;
                 }
                 m_dA = m_dB;
                 m_dB = m_dX;
                 m_dX = dU;
-                dF_b = dF_x;
-                dF_x = m_dMinY;
-                m_dMinY = dF_a;
+                dF_A = dF_B;
+                dF_B = m_dMinY;
+                m_dMinY = dF_U;
             }
             if (m_dB < m_dA)
             {

@@ -50,9 +50,9 @@ namespace StdLib.Math
         private Vector m_vF;
         #endregion
         #region private methods
-        private double MoveMinVertex(int iMax, double dK) // move by dK w.r.t to 0.5 the mirrored vector
+        private double MoveMaxVertex(int iMax, double dK) // move by dK w.r.t to 0.5 the mirrored vector
         {
-            double dG = (1.0 - dK) / (double)DimX;
+            double dG = (1.0 - dK) / DimX;
             double dH = dG - dK;
             Vector vTry = (m_vSumP * dG) - (m_avP[iMax] * dH);
             double dFy = m_oObjectiveFunction(vTry);
@@ -70,12 +70,12 @@ namespace StdLib.Math
         public override bool Step()
         {
             // move smartly - mirror and expand
-            int iMax = 0, iSISrnd = 1, iMin = 1;
+            int iMax = 0, iSecondMax = 1, iMin = 1;
             // init minimum and second-min internal search
             if (m_vF[0] < m_vF[1])
             {
                 iMax = 1;
-                iSISrnd = 0;
+                iSecondMax = 0;
             }
             for (int i = 0; i < m_avP.Length; ++i)
             {
@@ -83,12 +83,12 @@ namespace StdLib.Math
                     iMin = i;
                 if (m_vF[i] > m_vF[iMax])
                 {
-                    iSISrnd = iMax;
+                    iSecondMax = iMax;
                     iMax = i; // this point (leading to the maximum value of objective function) will be moved
                 }
-                else if (m_vF[i] > m_vF[iSISrnd] && i != iMax)
+                else if (m_vF[i] > m_vF[iSecondMax] && i != iMax)
                 {
-                    iSISrnd = i;
+                    iSecondMax = i;
                 }
             }
             // check termination criteria
@@ -99,15 +99,15 @@ namespace StdLib.Math
                 return true;
             }
             // step-1: mirror
-            double dTryF = MoveMinVertex(iMax, -1.0);
+            double dTryF = MoveMaxVertex(iMax, -1.0);
             if (dTryF <= m_vF[iMin])
             {
-                MoveMinVertex(iMax, 2.0); // step-2: expand
+                MoveMaxVertex(iMax, 2.0); // step-2: expand
             }
-            else if (dTryF >= m_vF[iSISrnd])
+            else if (dTryF >= m_vF[iSecondMax])
             { // step-3: we tried to go to a mirrored/elongated and worst point -
                 double dMaxF = m_vF[iMax];
-                if (dMaxF <= MoveMinVertex(iMax, 0.5)) // we assume the function has a ban-ana-skin (one local minimum) landscape within the vicinity of the simplex
+                if (dMaxF <= MoveMaxVertex(iMax, 0.5)) // we assume the function has a ban-ana-skin (one local minimum) landscape within the vicinity of the simplex
                 { // - hence, minimize the simplex towards its current minimum
                     m_vSumP = m_avP[iMin];
                     for (int i = 0; i < m_avP.Length; ++i)

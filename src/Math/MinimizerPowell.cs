@@ -17,19 +17,19 @@ namespace StdLib.Math
                         double dCurY = m_dMinY;
                         VectorR vCurX = new VectorR(m_vMinX);
                         m_iLastStepNumEvals = 0;
-                        int iLastV = 0;
-                        double dLastStepY = 0;
+                        int iBiggestDecreaseV = 0;
+                        double dBiggestDecreaseY = 0;
 
                         // minimize along each direction and find the best direction
                         for (int q = 0; q < DimX; q++)
                         {
                                 m_vSearchLineV = m_avV[q];
                                 m_iLastStepNumEvals += Brent(1.0);
-                                m_vMinX += (VectorR)(m_dX * m_vSearchLineV);
-                                if (dLastStepY < (dCurY - m_dMinY))
+                                m_vMinX += m_dX * m_vSearchLineV;
+                                if (dBiggestDecreaseY < (dCurY - m_dMinY))
                                 {
-                                        dLastStepY = dCurY - m_dMinY;
-                                        iLastV = q;
+                                        dBiggestDecreaseY = dCurY - m_dMinY;
+                                        iBiggestDecreaseV = q;
                                 }
                                 dCurY = m_dMinY;
                         }
@@ -50,15 +50,15 @@ namespace StdLib.Math
                         }
 
                         // found the global direction and return false
-                        double dPrPrAbs = m_oObjectiveFunction(m_vMinX + (VectorR)vPr);
-                        double dDE2 = dMinYbegin - dPrPrAbs;
-                        double dDE1 = dChgF - dLastStepY;
-                        if (0 < dDE2 && 2 * (dChgF + dPrPrAbs - dCurY) * dDE1 * dDE1 < dDE2 * dDE2 * dLastStepY)
+                        double dExtrapolatedY = m_oObjectiveFunction(m_vMinX + vPr);
+                        double dDE2 = dMinYbegin - dExtrapolatedY;
+                        double dDE1 = dChgF - dBiggestDecreaseY;
+                        if (0 < dDE2 && 2 * (dChgF + dExtrapolatedY - dCurY) * dDE1 * dDE1 < dDE2 * dDE2 * dBiggestDecreaseY)
                         {
                                 m_vSearchLineV = vPr;
                                 m_iLastStepNumEvals += Brent(1.0);
-                                m_vMinX += (VectorR)(m_dX * m_vSearchLineV);
-                                m_avV[iLastV] = m_avV[m_avV.Length - 1];
+                                m_vMinX += m_dX * m_vSearchLineV;
+                                m_avV[iBiggestDecreaseV] = m_avV[m_avV.Length - 1];
                                 m_avV[m_avV.Length - 1] = vPr;
                         }
                         return (false);

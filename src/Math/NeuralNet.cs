@@ -169,14 +169,12 @@ namespace StdLib.Math
                                 {
                                         for (int i = 0; i < m_aoNeurons[j].NumInputSynapses; i++)
                                         {
-                                                {
-                                                        Neuron oSynapseNeuron = m_aoNeurons[j].GetSynapseNeuron(i);
-                                                        oDbTable.AppendNewRow();
-                                                        oDbTable["NetworkID"] = iNetworkID;
-                                                        oDbTable["NeuronIndex"] = j;
-                                                        oDbTable["SynapseIndex"] = i;
-                                                        oDbTable["SynapseNeuronIndex"] = (oSynapseNeuron == null) ? -1 : oNeuronToIndex[oSynapseNeuron];
-                                                }
+                                                Neuron oSynapseNeuron = m_aoNeurons[j].GetSynapseNeuron(i);
+                                                oDbTable.AppendNewRow();
+                                                oDbTable["NetworkID"] = iNetworkID;
+                                                oDbTable["NeuronIndex"] = j;
+                                                oDbTable["SynapseIndex"] = i;
+                                                oDbTable["SynapseNeuronIndex"] = (oSynapseNeuron == null) ? -1 : oNeuronToIndex[oSynapseNeuron];
                                         }
                                 }
                                 oDbTable.UpdateSourceTable();

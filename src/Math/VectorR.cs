@@ -82,7 +82,7 @@ namespace StdLib.Math
 		/// </summary>
 		public double Avg
 		{
-			get { return Sum / (double)Dim; }
+			get { return Sum / Dim; }
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace StdLib.Math
 					dVar += dTmp * dTmp;
 				}
 
-				return dVar / (double)Dim;
+				return dVar / Dim;
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace StdLib.Math
 
 				for (int iCol = 0; iCol < oM.Dim2; iCol++)
 				{
-					dSum += (oM.m_adV[oM.MatrixToVectorIndex((int)iRow, (int)iCol)] * vV.m_adV[(int)iCol]);
+					dSum += (oM.m_adV[oM.MatrixToVectorIndex(iRow, iCol)] * vV.m_adV[iCol]);
 				}
 
 				vRes.m_adV[iRow] = dSum;
