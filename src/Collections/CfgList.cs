@@ -75,10 +75,10 @@ namespace StdLib.Collections
             bool bIsSimpleIdListType = oCfgMix[0] is int;
             foreach( object oElem in oCfgMix )
             {
-                bool bIsNoNamesListType = oElem is NameKeyPair;
-                if ( !( bIsSimpleIdListType || bIsNoNamesListType ) )
+                bool bIsNamesListType = oElem is NameKeyPair;
+                if ( !( bIsSimpleIdListType || bIsNamesListType ) )
                     throw new Exception(_sErrorBase + "initializator has elements of invalid type.");
-                if ( bIsSimpleIdListType && bIsNoNamesListType )
+                if ( bIsSimpleIdListType && bIsNamesListType )
                     throw new Exception(_sErrorBase + "initializator has elements of inconsistent type.");
 
                 int iKey = bIsSimpleIdListType ? (int)oElem : ((NameKeyPair)oElem).Key;
@@ -154,29 +154,29 @@ namespace StdLib.Collections
         {
             //CfgList list is assumed to contain at least one element and key list keys are assumed to increase with index (list sorted by key).
 
-            int iNNewKey = (int)_oSortedKeyList[0]+1;
-            int iNIdx = 1;
-            while ( iNIdx < _oSortedKeyList.Count ) //try to fit into a gap of a numbering list
+            int iNewKey = (int)_oSortedKeyList[0]+1;
+            int iIdx = 1;
+            while ( iIdx < _oSortedKeyList.Count ) //try to fit into a gap of a numbering list
             {
-                if ( iNNewKey < (int)_oSortedKeyList[iNIdx] )
+                if ( iNewKey < (int)_oSortedKeyList[iIdx] )
                 {
-                    _oSortedKeyList.Insert( iNIdx, iNNewKey );
+                    _oSortedKeyList.Insert( iIdx, iNewKey );
                     if ( _oNames != null )
-                        _oNames.Insert( iNIdx, sName );
-                    return iNIdx;
+                        _oNames.Insert( iIdx, sName );
+                    return iIdx;
                 }
-                iNIdx++;
-                iNNewKey++;
+                iIdx++;
+                iNewKey++;
             }
             //no place in numbering in the middle - extend the array with a new element or complain if the maximum value for the key type was exceeded
-            if ( iNNewKey > _iLimMaxAbsKey )
+            if ( iNewKey > _iLimMaxAbsKey )
                 throw new Exception(_sErrorBase + "can't insert new element: max key value is too high already.");
 
-            _oSortedKeyList.Add( iNNewKey );
+            _oSortedKeyList.Add( iNewKey );
             if ( _oNames != null )
                 _oNames.Add( sName );
 
-            return _oSortedKeyList.Count-1; //  i.e. iNIdx
+            return _oSortedKeyList.Count-1; //  i.e. iIdx
         }
 
         public void Remove( int iIndex )

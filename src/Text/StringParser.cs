@@ -25,28 +25,28 @@ namespace StdLib.Text
 		{
 			ms_oHexadecimalMap = new Dictionary<char, byte>();
 
-			ms_oHexadecimalMap.Add('0', (byte)0U);
-			ms_oHexadecimalMap.Add('1', (byte)1U);
-			ms_oHexadecimalMap.Add('2', (byte)2U);
-			ms_oHexadecimalMap.Add('3', (byte)3U);
-			ms_oHexadecimalMap.Add('4', (byte)4U);
-			ms_oHexadecimalMap.Add('5', (byte)5U);
-			ms_oHexadecimalMap.Add('6', (byte)6U);
-			ms_oHexadecimalMap.Add('7', (byte)7U);
-			ms_oHexadecimalMap.Add('8', (byte)8U);
-			ms_oHexadecimalMap.Add('9', (byte)9U);
-			ms_oHexadecimalMap.Add('a', (byte)10U);
-			ms_oHexadecimalMap.Add('A', (byte)10U);
-			ms_oHexadecimalMap.Add('b', (byte)11U);
-			ms_oHexadecimalMap.Add('B', (byte)11U);
-			ms_oHexadecimalMap.Add('c', (byte)12U);
-			ms_oHexadecimalMap.Add('C', (byte)12U);
-			ms_oHexadecimalMap.Add('d', (byte)13U);
-			ms_oHexadecimalMap.Add('D', (byte)13U);
-			ms_oHexadecimalMap.Add('e', (byte)14U);
-			ms_oHexadecimalMap.Add('E', (byte)14U);
-			ms_oHexadecimalMap.Add('f', (byte)15U);
-			ms_oHexadecimalMap.Add('F', (byte)15U);
+			ms_oHexadecimalMap.Add('0', 0);
+			ms_oHexadecimalMap.Add('1', 1);
+			ms_oHexadecimalMap.Add('2', 2);
+			ms_oHexadecimalMap.Add('3', 3);
+			ms_oHexadecimalMap.Add('4', 4);
+			ms_oHexadecimalMap.Add('5', 5);
+			ms_oHexadecimalMap.Add('6', 6);
+			ms_oHexadecimalMap.Add('7', 7);
+			ms_oHexadecimalMap.Add('8', 8);
+			ms_oHexadecimalMap.Add('9', 9);
+			ms_oHexadecimalMap.Add('a', 10);
+			ms_oHexadecimalMap.Add('A', 10);
+			ms_oHexadecimalMap.Add('b', 11);
+			ms_oHexadecimalMap.Add('B', 11);
+			ms_oHexadecimalMap.Add('c', 12);
+			ms_oHexadecimalMap.Add('C', 12);
+			ms_oHexadecimalMap.Add('d', 13);
+			ms_oHexadecimalMap.Add('D', 13);
+			ms_oHexadecimalMap.Add('e', 14);
+			ms_oHexadecimalMap.Add('E', 14);
+			ms_oHexadecimalMap.Add('f', 15);
+			ms_oHexadecimalMap.Add('F', 15);
 		}
 
 		#endregion
@@ -61,7 +61,7 @@ namespace StdLib.Text
 		static public byte[] GetBytes(string sStr)
 		{
 			List<byte> oLstOut = new List<byte>();
-			byte btTmp, btTmp1;
+			byte btLowNibble, btHighNibble;
 			char cTmp;
 
 			for (int iChrIdx = 0; iChrIdx < sStr.Length; iChrIdx++)
@@ -73,7 +73,7 @@ namespace StdLib.Text
 					continue;
 				}
 
-				if (!ms_oHexadecimalMap.TryGetValue(cTmp, out btTmp1))
+				if (!ms_oHexadecimalMap.TryGetValue(cTmp, out btHighNibble))
 				{
 					throw new Exception("Error in StringParser.GetBytes(): invalid character in the input string.");
 				}
@@ -90,12 +90,12 @@ namespace StdLib.Text
 					throw new Exception("Error in StringParser.GetBytes(): second char of a number is missing - the first followed by a blank.");
 				}
 
-				if (!ms_oHexadecimalMap.TryGetValue(cTmp, out btTmp))
+				if (!ms_oHexadecimalMap.TryGetValue(cTmp, out btLowNibble))
 				{
 					throw new Exception("Error in StringParser.GetBytes(): invalid character in the input string.");
 				}
 
-				oLstOut.Add((byte)((btTmp1 << 4) + btTmp));
+				oLstOut.Add((byte)((btHighNibble << 4) + btLowNibble));
 			}
 
 			return oLstOut.ToArray();

@@ -31,17 +31,17 @@ namespace StdLib.Text
 		// returns the number at the end of the string, or -1 if there is none
 		static public int GetEndingNumber(string s)
 		{
-			int num = GetSplitPosOfEndsOnNumber(s);
-			if (num < 0) return -1;
-			return int.Parse(s.Substring(num));
+			int iSplitPos = GetSplitPosOfEndsOnNumber(s);
+			if (iSplitPos < 0) return -1;
+			return int.Parse(s.Substring(iSplitPos));
 		}
 
 		// returns the part before the number at the end, or null if there is no such part
 		static public string GetPrefixBeforeEndingNumber(string s)
 		{
-			int num = GetSplitPosOfEndsOnNumber(s);
-			if (num <= 0) return null;
-			return s.Substring(0, num);
+			int iSplitPos = GetSplitPosOfEndsOnNumber(s);
+			if (iSplitPos <= 0) return null;
+			return s.Substring(0, iSplitPos);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace StdLib.Text
 	static public class TimeEx // ...Ex is for 'extended functionality'
 	{
 		/// <summary>
-		/// Converts a string of the format "yyyy-MM-dd~HH-mm-ss.FFFFFFFF" (UTC) to a DateTime object
+		/// Converts a string of the format "yyyy-MM-dd~HH-mm-ss.FFFFFFF" (UTC) to a DateTime object
 		/// </summary>
 		/// <param name="sTime">string representation of desired Time in std format (StdLib)</param>
 		/// <returns></returns>
@@ -62,9 +62,9 @@ namespace StdLib.Text
 				throw new Exception("Invalid NumSecFractions parameter in TimeSpan.ToString() method.");
 			}
 
-			decimal decTicks = ((decimal)oTimeSpan.Ticks) / 10000000; // caution: ticks are measured in hundreds of nanoseconds.
+			decimal decSeconds = ((decimal)oTimeSpan.Ticks) / TimeSpan.TicksPerSecond; // caution: ticks are measured in hundreds of nanoseconds.
 
-			return decTicks.ToString("F" + iNumSecFractions.ToString());
+			return decSeconds.ToString("F" + iNumSecFractions.ToString());
 		}
 
 		#endregion
