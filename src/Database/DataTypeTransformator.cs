@@ -33,7 +33,7 @@ namespace StdLib.Database
             else if (oVal is byte) { return (int)((byte)oVal); }
             else if (oVal is sbyte) { return (int)((sbyte)oVal); }
             else if (oVal is float) { return (double)((float)oVal); }
-            else if (oVal is decimal) { return (double)((double)((decimal)oVal)); }
+            else if (oVal is decimal) { return (double)((decimal)oVal); }
             else if (oVal is SqlBoolean) { return ((SqlBoolean)oVal).IsTrue; }
             else if (oVal is SqlDateTime) { return ((SqlDateTime)oVal).Value; }
             else if (oVal == null || oVal is DBNull) { return null; }

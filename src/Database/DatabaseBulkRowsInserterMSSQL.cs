@@ -74,15 +74,15 @@ namespace StdLib.Database
         /// <summary>
         /// Inserts all rows from the given datatable into the table defined by the object.
         /// </summary>
-        /// <param name="aoTblRows">Table wth rows to insert into the table defined by the object.</param>
-        public void Insert(DataTable aoTblRows)
+        /// <param name="oTblRows">Table wth rows to insert into the table defined by the object.</param>
+        public void Insert(DataTable oTblRows)
         {
             SqlBulkCopy oSqlBulkCopy = null;
             try
             {
                 oSqlBulkCopy = m_oDBConnection.CreateSQLBulkCopyObject();
                 oSqlBulkCopy.DestinationTableName = m_oTableTemplate.TableName;
-                oSqlBulkCopy.WriteToServer(aoTblRows);
+                oSqlBulkCopy.WriteToServer(oTblRows);
             }
             catch (Exception ex)
             {

@@ -87,8 +87,8 @@ namespace StdLib.Database {
 				//Code borrowed form DatabaseTableAccessor to get schema from table specified.
 				SqlDataAdapter oSqlDataAdapter = new SqlDataAdapter( "select * from " + sTable + " where 1=2", m_oConnection );
 				oSqlDataAdapter.SelectCommand.Transaction = m_oTransaction;
-				System.Data.SqlClient.SqlCommandBuilder oSqlCommandBuilder = new SqlCommandBuilder(oSqlDataAdapter);
-				System.Data.DataTable oSchema = new DataTable();
+				new SqlCommandBuilder(oSqlDataAdapter);
+				DataTable oSchema = new DataTable();
 				oSqlDataAdapter.Fill(oSchema);
 				oSchema.TableName = sTable;
 

@@ -154,7 +154,7 @@ namespace StdLib.Database
         /// <param name="sPassword">User password to use.</param>
         /// <param name="iTimeOutToConnectSeconds">Time-out (in seconds) value to establish database connection.</param>
         public DatabaseConnectionSpec(DatabaseTypeEnum eDatabaseType, string sSourceName, string sDatabaseName, string sUserName, string sPassword, int iTimeOutToConnectSeconds) : 
-                                   this(eDatabaseType, sSourceName, sDatabaseName, sUserName, sPassword, TimeSpan.FromSeconds((double)iTimeOutToConnectSeconds))
+                                   this(eDatabaseType, sSourceName, sDatabaseName, sUserName, sPassword, TimeSpan.FromSeconds(iTimeOutToConnectSeconds))
         {
         }
         
@@ -201,7 +201,7 @@ namespace StdLib.Database
         /// <param name="bUseOSCurProcCredentials">Indicates if OS current process identity of the user should be used to establish connection with server.</param>
         /// <param name="iTimeOutToConnectSeconds">Time-out (in seconds) value to establish database connection.</param>
         public DatabaseConnectionSpec(DatabaseTypeEnum eDatabaseType, string sSourceName, string sDatabaseName, bool bUseOSCurProcCredentials, int iTimeOutToConnectSeconds) : 
-                                   this(eDatabaseType, sSourceName, sDatabaseName, bUseOSCurProcCredentials, TimeSpan.FromSeconds((double)iTimeOutToConnectSeconds))
+                                   this(eDatabaseType, sSourceName, sDatabaseName, bUseOSCurProcCredentials, TimeSpan.FromSeconds(iTimeOutToConnectSeconds))
         {
         }
         

@@ -16,7 +16,7 @@ namespace StdLib.Database {
 				throw new System.Exception( "Trying to operate on database ForwardReader which is closed." );
 		}
 
-		internal DatabaseForwardReaderMSSQL( System.Data.SqlClient.SqlConnection oConnection, string sCommand, SqlTransaction oTransaction ) {
+		internal DatabaseForwardReaderMSSQL( SqlConnection oConnection, string sCommand, SqlTransaction oTransaction ) {
 			SqlCommand oDataCommand = new SqlCommand(sCommand, oConnection, oTransaction);
 			m_oDataReader = oDataCommand.ExecuteReader();
 			oDataCommand.Dispose();
@@ -31,7 +31,6 @@ namespace StdLib.Database {
 			}
 		}
 
-		#region COOLED DOWN THIS SUB-REGION AFTER MERGING 5-FILES-A(DDITIONAL)-METHODs
 		public object this[ string sColName ] {
 			get {
 				CheckReady();
@@ -39,11 +38,11 @@ namespace StdLib.Database {
 				return DataTypeTransformator.ToMajorType( m_oDataReader[ sColName ] );
 			}
 		}
-		public object this[ int sColIdx ] {
+		public object this[ int iColIdx ] {
 			get {
 				CheckReady();
 				//NB: See note for "this[ string sColName ]" property
-				return DataTypeTransformator.ToMajorType( m_oDataReader[ sColIdx ] );
+				return DataTypeTransformator.ToMajorType( m_oDataReader[ iColIdx ] );
 			}
 		}
 		public int NumColumns {
@@ -74,8 +73,6 @@ namespace StdLib.Database {
 			CheckReady();
 			return m_oDataReader.Read();
 		}
-
-		#endregion
 
 	}
 }

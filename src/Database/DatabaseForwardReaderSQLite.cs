@@ -82,14 +82,14 @@ namespace StdLib.Database
         /// <summary>
         /// Accessing column of the data row specified by the column index.
         /// </summary>
-        /// <param name="sColIdx">Index of the column to access (0-based).</param>
+        /// <param name="iColIdx">Index of the column to access (0-based).</param>
         /// <returns>Value of the column in the row; null - if a null-value is stored in the database (or if no value is present).</returns>
-        public object this[int sColIdx]
+        public object this[int iColIdx]
         {
             get
             {
                 this.CheckReady();
-                return DataTypeTransformator.ToMajorType(m_oDataReader[sColIdx]);
+                return DataTypeTransformator.ToMajorType(m_oDataReader[iColIdx]);
             }
         } 
 

@@ -5,7 +5,7 @@ namespace StdLib.Database
     public interface IDatabaseBulkRowsInserter
     {
         void Insert( DataRow[] aoRows );
-        void Insert( DataTable aoTblRows );
+        void Insert( DataTable oTblRows );
         DataRow CreateRow();
     }
 }

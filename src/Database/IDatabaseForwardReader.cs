@@ -6,7 +6,7 @@ namespace StdLib.Database
     {
         void Dispose();
         object this[string sColName] { get; }
-        object this[int sColIdx] { get; }
+        object this[int iColIdx] { get; }
         int NumColumns { get; }
         IReadOnlyList<string> ColumnNames { get; }
         bool ContainsColumn( string sColumnName );

@@ -5,7 +5,7 @@ namespace StdLib.Database
     public interface IDatabaseTableAccessor : IDatabaseForwardReader
     {
         new object this[string sColName] { get; set; }
-        new object this[int sColIdx] { get; set; }
+        new object this[int iColIdx] { get; set; }
         DataRowState CurRowState { get; }
         int NumRows { get; }
         int UpdateSourceTableBatchSize { get; set; }
