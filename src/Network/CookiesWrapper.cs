@@ -34,8 +34,9 @@ namespace StdLib.Network {
 		/// </returns>
 		public static CookiesWrapper ReadFromBinFile( string sFileName ) {
 			try {
-				if (SerializerWrapper.DeSerialize( sFileName ) is CookiesWrapper)
-					return (CookiesWrapper) SerializerWrapper.DeSerialize( sFileName );
+				object oCookies = SerializerWrapper.DeSerialize( sFileName );
+				if (oCookies is CookiesWrapper)
+					return (CookiesWrapper) oCookies;
 				throw new System.Exception( "rendered object is of a wrong type." );
 			}
 			catch (System.Exception e) {

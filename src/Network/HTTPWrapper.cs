@@ -33,13 +33,13 @@ namespace StdLib.Network {
             public string UserAgent { get { return _sUserAgent; } }
             #endregion
             #region http-method
-            private bool _bMethod; //true - GET, false - POST
-            private bool MethodIsPost { get { return !_bMethod; } }
-            private string Method { get { return _bMethod ? "GET" : "POST"; } }
-            private string ContentType { get { return _bMethod ? null : "application/x-www-form-urlencoded"; } }
+            private bool _bMethodIsGet; //true - GET, false - POST
+            private bool MethodIsPost { get { return !_bMethodIsGet; } }
+            private string Method { get { return _bMethodIsGet ? "GET" : "POST"; } }
+            private string ContentType { get { return _bMethodIsGet ? null : "application/x-www-form-urlencoded"; } }
 
-            public void SetMethodGet() { _bMethod = true; }
-            public void SetMethodPost() { _bMethod = false; }
+            public void SetMethodGet() { _bMethodIsGet = true; }
+            public void SetMethodPost() { _bMethodIsGet = false; }
             #endregion
             #region URL
             private string _sURL;

@@ -9,14 +9,14 @@ namespace StdLib.Sys {
 		private class WorkerHaulShell : IWorkerHaul {
 			public IWorkerHaul m_oActualWorker;   //NB: *NOT* marked as volatile
 			public void HaulWorkerFunction() {
-				IWorkerHaul oc = m_oActualWorker;
-				if (oc != null)
-					oc.HaulWorkerFunction();
+				IWorkerHaul oActualWorker = m_oActualWorker;
+				if (oActualWorker != null)
+					oActualWorker.HaulWorkerFunction();
 			}
 			public void SetAbortFlag( bool bFlag ) {
-				IWorkerHaul oc = m_oActualWorker;
-				if (oc != null)
-					oc.SetAbortFlag( bFlag );
+				IWorkerHaul oActualWorker = m_oActualWorker;
+				if (oActualWorker != null)
+					oActualWorker.SetAbortFlag( bFlag );
 			}
 		}
 		public ThreadWorkersPool( int iNumWorkerThreads ) {
@@ -48,8 +48,6 @@ namespace StdLib.Sys {
 					if (m_bAbortInProgress)
 						return;
 					ThreadWorker.StartAllAndWaitToFinishHaul( m_aoThreadWorkers );
-				} catch (Exception) {
-					throw;
 				} finally {
 					//good unsetting results in encapsulation / separation of the function hauls which
 					// are currently running from haul managment methods
