@@ -218,7 +218,7 @@ namespace StdLib.Database
             }
             if (iIdx < 0 || iIdx >= m_oDataTable.Rows.Count)
             {
-                throw new Exception("Cannot reposition current row of a database table because new position-index is outside the range."); ;
+                throw new Exception("Cannot reposition current row of a database table because new position-index is outside the range.");
             }
 
             m_iCurRow = iIdx;
