@@ -27,7 +27,7 @@ namespace StdLib.Database
                 return oVal; // Major (compatible) type
             }
             else if (oVal is ulong) { return (long)((ulong)oVal); }
-            else if (oVal is uint) { return (int)((uint)oVal); }
+            else if (oVal is uint) { return (long)((uint)oVal); }
             else if (oVal is short) { return (int)((short)oVal); }
             else if (oVal is ushort) { return (int)((ushort)oVal); }
             else if (oVal is byte) { return (int)((byte)oVal); }

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace StdLib.Database {
 	/// <summary>MS SQL-Server specific realization of IDatabaseConnection</summary>
@@ -28,24 +29,30 @@ namespace StdLib.Database {
 			//  (a) Timeout is passed as a connection-string argument (i.e. additional to server and database names, login and password)
 			//  (b) TimeOutToConnect is passed in *SECONDS*
 
-			string sConnectionString = "server=" + oDatabaseConnectionSpec.SourceName;
-			sConnectionString += ";database=" + oDatabaseConnectionSpec.DatabaseName;
+			SqlConnectionStringBuilder oConnectionString = new SqlConnectionStringBuilder();
+			oConnectionString.DataSource = oDatabaseConnectionSpec.SourceName;
+			oConnectionString.InitialCatalog = oDatabaseConnectionSpec.DatabaseName;
 			if (oDatabaseConnectionSpec.UseOSCurProcCredentials) {
 				if (oDatabaseConnectionSpec.UserName != null || oDatabaseConnectionSpec.Password != null)
 					throw new System.Exception( "Error in DatabaseConnectionMSSQL constructor: ConnectionSpec contains conflicting login credentials: both use-OS-proc-current and login/password are specified at the same time." );
-				sConnectionString += ";Integrated Security=true";
+				oConnectionString.IntegratedSecurity = true;
 			} else {
 				if (string.IsNullOrWhiteSpace( oDatabaseConnectionSpec.UserName ))
 					throw new System.Exception( "Error in DatabaseConnectionMSSQL constructor: ConnectionSpec.UserName argument is blank/empty." );
 				if (string.IsNullOrWhiteSpace( oDatabaseConnectionSpec.Password ))
 					throw new System.Exception( "Error in DatabaseConnectionMSSQL constructor: ConnectionSpec.Password argument is blank/empty." );
-				sConnectionString += ";uid=" + oDatabaseConnectionSpec.UserName;
-				sConnectionString += ";pwd=" + oDatabaseConnectionSpec.Password;
+				oConnectionString.UserID = oDatabaseConnectionSpec.UserName;
+				oConnectionString.Password = oDatabaseConnectionSpec.Password;
 			}
-			sConnectionString += ";Connection Timeout=" + oDatabaseConnectionSpec.TimeOutToConnectSeconds.ToString();
+			oConnectionString.ConnectTimeout = oDatabaseConnectionSpec.TimeOutToConnectSeconds;
 
-			m_oConnection = new SqlConnection( sConnectionString );
-			m_oConnection.Open();
+			m_oConnection = new SqlConnection( oConnectionString.ConnectionString );
+			try {
+				m_oConnection.Open();
+			} catch {
+				Dispose();
+				throw;
+			}
 		}
 		
 		public void Dispose() {
@@ -101,6 +108,7 @@ namespace StdLib.Database {
 		}
 
 		public void TransactionBegin() {
+			CheckReady();
 			if (m_oTransaction != null)
 				throw new System.Exception( "Error in DatabaseConnectionMSSQL.TransactionBegin: transaction is already begun." );
 			m_oTransaction = m_oConnection.BeginTransaction();
@@ -125,14 +133,14 @@ namespace StdLib.Database {
 		}
 		public string ToStringDBTime( DateTime oTime, int iNumSecondDecimals ) {
 			switch (iNumSecondDecimals) {
-				case 0: return oTime.ToString( "yyyy-MM-dd HH:mm:ss" );
-				case 1: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.f" );
-				case 2: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ff" );
-				case 3: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fff" );
-				case 4: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ffff" );
-				case 5: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fffff" );
-				case 6: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ffffff" );
-				case 7: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fffffff" );
+				case 0: return oTime.ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
+				case 1: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.f", CultureInfo.InvariantCulture );
+				case 2: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ff", CultureInfo.InvariantCulture );
+				case 3: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture );
+				case 4: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ffff", CultureInfo.InvariantCulture );
+				case 5: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fffff", CultureInfo.InvariantCulture );
+				case 6: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture );
+				case 7: return oTime.ToString( "yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture );
 				default:
 					throw new System.Exception( "Error in DatabaseConnectionMSSQL.ToStringDBTime: invalid NumSecondDecimals argument, must be in [0...7]." );
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 
 namespace StdLib.Database
@@ -52,15 +53,24 @@ namespace StdLib.Database
                 throw new Exception("Error in DatabaseConnectionSQLite constructor: ConnectionSpec.SourceName (server, file, etc.) argument is blank/empty.");
             }
 
-            string sConnString = "Legacy Format=False";
-            sConnString += ";Data Source=\"" + oDatabaseConnectionSpec.SourceName + "\"";
+            SQLiteConnectionStringBuilder oConnString = new SQLiteConnectionStringBuilder();
+            oConnString.LegacyFormat = false;
+            oConnString.DataSource = oDatabaseConnectionSpec.SourceName;
             if (oDatabaseConnectionSpec.Password != null)
             {
-                sConnString += ";Password=" + oDatabaseConnectionSpec.Password;
+                oConnString.Password = oDatabaseConnectionSpec.Password;
             }
 
-            m_oConnection = new SQLiteConnection(sConnString);
-            m_oConnection.Open();
+            m_oConnection = new SQLiteConnection(oConnString.ConnectionString, true);
+            try
+            {
+                m_oConnection.Open();
+            }
+            catch
+            {
+                this.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
@@ -84,10 +94,10 @@ namespace StdLib.Database
         public int ExecuteNonQuery(string sCommand)
         {
             this.CheckReady();
-            SQLiteCommand oCommand = new SQLiteCommand(sCommand, m_oConnection);
-            int iNumAffectRows = oCommand.ExecuteNonQuery();
-            oCommand.Dispose();
-            return iNumAffectRows;
+            using (SQLiteCommand oCommand = new SQLiteCommand(sCommand, m_oConnection))
+            {
+                return oCommand.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -98,10 +108,10 @@ namespace StdLib.Database
         public object ExecuteScalar(string sCommand)
         {
             this.CheckReady();
-            SQLiteCommand oCommand = new SQLiteCommand(sCommand, m_oConnection);
-            object oVal = oCommand.ExecuteScalar();
-            oCommand.Dispose();
-            return DataTypeTransformator.ToMajorType(oVal);
+            using (SQLiteCommand oCommand = new SQLiteCommand(sCommand, m_oConnection))
+            {
+                return DataTypeTransformator.ToMajorType(oCommand.ExecuteScalar());
+            }
         }
 
         /// <summary>
@@ -141,6 +151,7 @@ namespace StdLib.Database
         /// </summary>
         public void TransactionBegin()
         {
+            this.CheckReady();
             if (m_oTransaction != null)
             {
                 throw new Exception("Error in DatabaseConnectionSQLite.TransactionBegin: transaction is already begun.");
@@ -199,14 +210,14 @@ namespace StdLib.Database
         {
             switch (iNumSecondDecimals)
             {
-                case 0: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss");
-                case 1: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.f");
-                case 2: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ff");
-                case 3: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                case 4: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ffff");
-                case 5: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fffff");
-                case 6: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ffffff");
-                case 7: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
+                case 0: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                case 1: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.f", CultureInfo.InvariantCulture);
+                case 2: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ff", CultureInfo.InvariantCulture);
+                case 3: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+                case 4: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ffff", CultureInfo.InvariantCulture);
+                case 5: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fffff", CultureInfo.InvariantCulture);
+                case 6: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture);
+                case 7: return oTimeStart.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture);
                 default:
                     throw new Exception("Error in DatabaseConnectionSQLite.ToStringDBTime: invalid NumSecondDecimals argument, must be in [0...7].");
             }

@@ -17,9 +17,8 @@ namespace StdLib.Database {
 		}
 
 		internal DatabaseForwardReaderMSSQL( SqlConnection oConnection, string sCommand, SqlTransaction oTransaction ) {
-			SqlCommand oDataCommand = new SqlCommand(sCommand, oConnection, oTransaction);
-			m_oDataReader = oDataCommand.ExecuteReader();
-			oDataCommand.Dispose();
+			using (SqlCommand oDataCommand = new SqlCommand(sCommand, oConnection, oTransaction))
+				m_oDataReader = oDataCommand.ExecuteReader();
 		}
 		public void Dispose() {
 			if (m_oDataReader != null) {

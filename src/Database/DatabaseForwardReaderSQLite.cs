@@ -47,9 +47,10 @@ namespace StdLib.Database
         /// <param name="sCommand">Database command doing select (table or view) of the data.</param>
         internal DatabaseForwardReaderSQLite(SQLiteConnection oConnection, string sCommand)
         {
-            SQLiteCommand oCommand = new SQLiteCommand(sCommand, oConnection);
-            m_oDataReader = oCommand.ExecuteReader();
-            oCommand.Dispose();
+            using (SQLiteCommand oCommand = new SQLiteCommand(sCommand, oConnection))
+            {
+                m_oDataReader = oCommand.ExecuteReader();
+            }
         }
 
         /// <summary>

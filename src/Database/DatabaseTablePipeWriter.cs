@@ -144,7 +144,7 @@ namespace StdLib.Database
         /// <summary>
         /// Inserts (caches) the given row into the table.
         /// </summary>
-        /// <param name="aoRow">Array represents row values to cache and insert into the table; values should be in order of the table fields.</param>
+        /// <param name="aoRow">Array represents row values to cache and insert into the table; values should be in order of the column names given to the constructor.</param>
         public void Insert(Object[] aoRow)
         {
             if (aoRow.Length != m_asColumnNamesSeq.Length)
@@ -154,7 +154,7 @@ namespace StdLib.Database
 
             for (int j = 0; j < m_asColumnNamesSeq.Length; j++)
             {
-                m_aoRowsBuffer[m_iNumCachedRows][j] = aoRow[j];
+                m_aoRowsBuffer[m_iNumCachedRows][m_asColumnNamesSeq[j]] = aoRow[j];
             }
 
             m_iNumCachedRows++;

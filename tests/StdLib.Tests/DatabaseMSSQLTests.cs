@@ -110,7 +110,14 @@ namespace StdLib.Tests
             Assert.Equal("a,c,e", oDb.ExecuteScalar("select group_concat(Name, ',') from (select Name from T order by Id)"));
 
             Assert.Equal("2021-03-04 05:06:07.8901", oDb.ToStringDBTime(new DateTime(2021, 3, 4, 5, 6, 7, 890).AddTicks(1000), 4));
+            TextTimeTests.InThaiCulture(() => Assert.Equal("2021-03-04 05:06:07", oDb.ToStringDBTime(new DateTime(2021, 3, 4, 5, 6, 7), 0)));
             Assert.Throws<System.Data.SqlClient.SqlException>(() => oDb.ExecuteNonQuery("select * from NoSuchTable"));
+            Assert.Equal(3, oDb.ExecuteScalar("select count(*) from T"));
+            oDb.Dispose();
+            Assert.Contains("null/disposed", Assert.Throws<Exception>(() => oDb.TransactionBegin()).Message);
+
+            DatabaseConnectionSpec oSpec = m_oServer.Spec("rows");
+            oDb = new DatabaseConnectionSpec(oSpec.DatabaseType, oSpec.SourceName, oSpec.DatabaseName, "tester", "se;cret=x", 10).CreateConnection();
             Assert.Equal(3, oDb.ExecuteScalar("select count(*) from T"));
             oDb.Dispose();
         }
@@ -171,6 +178,10 @@ namespace StdLib.Tests
             oWriter.Flush();
             Assert.Equal("1one,2two,3three", oDb.ExecuteScalar("select group_concat(Seq || Msg, ',') from (select * from P order by Seq)"));
             Assert.Throws<Exception>(() => oWriter.Insert(new object[] { 4 }));
+            oWriter = new DatabaseTablePipeWriter(oDb, "P", new[] { "Msg", "Seq" }, 2);
+            oWriter.Insert(new object[] { "four", 4 });
+            oWriter.Flush();
+            Assert.Equal("four", oDb.ExecuteScalar("select Msg from P where Seq = 4"));
             Assert.Throws<Exception>(() => new DatabaseTablePipeWriter(oDb, "P", new[] { "Nope" }, 2));
             Assert.Throws<Exception>(() => new DatabaseTablePipeWriter(oDb, "P", new[] { "Seq" }, 1));
             oDb.Dispose();

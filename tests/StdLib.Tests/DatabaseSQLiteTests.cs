@@ -19,6 +19,9 @@ namespace StdLib.Tests
             Assert.Equal(0, oDb.ExecuteNonQuery("create table T (Id integer primary key, Name nvarchar(20), Val float)"));
             Assert.Equal(2, oDb.ExecuteNonQuery("insert into T (Name, Val) values ('a', 1.5), ('b', 2.5)"));
             Assert.Equal(4.0, oDb.ExecuteScalar("select sum(Val) from T"));
+            oDb.ExecuteNonQuery("create table U (V uint)");
+            oDb.ExecuteNonQuery("insert into U values (3000000000)");
+            Assert.Equal(3000000000L, oDb.ExecuteScalar("select V from U"));
             Assert.Null(oDb.ExecuteScalar("select Name from T where Id = 99"));
 
             IDatabaseForwardReader oReader = oDb.CreateForwardReader("select Id, Name from T order by Id");
@@ -59,10 +62,12 @@ namespace StdLib.Tests
 
             DateTime oTime = new DateTime(2021, 3, 4, 5, 6, 7, 890);
             Assert.Equal("2021-03-04 05:06:07.89", oDb.ToStringDBTime(oTime, 2));
+            TextTimeTests.InThaiCulture(() => Assert.Equal("2021-03-04 05:06:07", oDb.ToStringDBTime(oTime, 0)));
             Assert.Throws<Exception>(() => oDb.ToStringDBTime(oTime, 8));
             Assert.Throws<Exception>(() => oDb.CreateDatabaseBulkRowsInserter("T"));
             oDb.Dispose();
             Assert.Throws<Exception>(() => oDb.ExecuteScalar("select 1"));
+            Assert.Contains("null/disposed", Assert.Throws<Exception>(() => oDb.TransactionBegin()).Message);
         }
 
         [Fact]
@@ -80,6 +85,13 @@ namespace StdLib.Tests
 
             oDb = Open("secret.db", "wrong");
             Assert.ThrowsAny<Exception>(() => oDb.ExecuteScalar("select V from S"));
+            oDb.Dispose();
+
+            oDb = Open("semicolon.db", "s3;cret=x");
+            oDb.ExecuteNonQuery("create table S (V int)");
+            oDb.Dispose();
+            oDb = Open("semicolon.db", "s3");
+            Assert.ThrowsAny<Exception>(() => oDb.ExecuteScalar("select count(*) from S"));
             oDb.Dispose();
         }
 

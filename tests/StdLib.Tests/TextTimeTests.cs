@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using StdLib.Text;
 using Xunit;
 
@@ -6,6 +8,15 @@ namespace StdLib.Tests
 {
     public class TextTimeTests
     {
+        /// <summary>Runs the checks under the Thai culture, whose calendar is the Buddhist one.</summary>
+        internal static void InThaiCulture(Action oChecks)
+        {
+            CultureInfo oCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try { oChecks(); }
+            finally { Thread.CurrentThread.CurrentCulture = oCulture; }
+        }
+
         [Fact]
         public void StringParser_GetBytes_ReadsHexPairs()
         {
