@@ -76,7 +76,7 @@ namespace StdLib.Collections
             foreach( object oElem in oCfgMix )
             {
                 bool bIsNamesListType = oElem is NameKeyPair;
-                if ( !( bIsSimpleIdListType || bIsNamesListType ) )
+                if ( !( ( bIsSimpleIdListType && oElem is int ) || bIsNamesListType ) )
                     throw new Exception(_sErrorBase + "initializator has elements of invalid type.");
                 if ( bIsSimpleIdListType && bIsNamesListType )
                     throw new Exception(_sErrorBase + "initializator has elements of inconsistent type.");

@@ -9,10 +9,12 @@ public class FileEx
 	{
 		if(oFile1.Length != oFile2.Length) return false;
 
-		SHA1Cng sha1 = new SHA1Cng();
 		byte[] aHash1, aHash2;
-		using(FileStream oStream1 = oFile1.OpenRead()) aHash1 = sha1.ComputeHash(oStream1);
-		using(FileStream oStream2 = oFile2.OpenRead()) aHash2 = sha1.ComputeHash(oStream2);
+		using(SHA1Cng sha1 = new SHA1Cng())
+		{
+			using(FileStream oStream1 = oFile1.OpenRead()) aHash1 = sha1.ComputeHash(oStream1);
+			using(FileStream oStream2 = oFile2.OpenRead()) aHash2 = sha1.ComputeHash(oStream2);
+		}
 		for(int i=0; i<aHash1.Length; i++) if(aHash1[i]!=aHash2[i]) return false;
 		return true;
 	}

@@ -332,7 +332,7 @@ namespace StdLib.Math
 
         public void WriteToFileTxt(string sFileName, string sFormat)
         {
-            StreamWriter outputFile = File.CreateText(sFileName);
+            using (StreamWriter outputFile = File.CreateText(sFileName))
             for (int i = 0; i < this.Dim1; ++i)
             {
                 if (i > 0)
@@ -344,7 +344,6 @@ namespace StdLib.Math
                     outputFile.Write(this[i, j].ToString(sFormat));
                 }
             }
-            outputFile.Close();
         }
 
         #endregion others

@@ -101,8 +101,10 @@ namespace StdLib.Sys {
 
 		public void WaitTillLocked() {
 			//NB: Only waits while the door is unlocked (zero lock-turns)
-			if (m_iNumLockTurns != 0)
-				return;
+			lock (this) {
+				if (m_iNumLockTurns != 0)
+					return;
+			}
 			m_oEvtLockDoor.WaitOne();
 		}
 	}

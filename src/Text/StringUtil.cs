@@ -28,12 +28,13 @@ namespace StdLib.Text
 			return 0;
 		}
 
-		// returns the number at the end of the string, or -1 if there is none
+		// returns the number at the end of the string, or -1 if there is none or it does not fit an int
 		static public int GetEndingNumber(string s)
 		{
 			int iSplitPos = GetSplitPosOfEndsOnNumber(s);
 			if (iSplitPos < 0) return -1;
-			return int.Parse(s.Substring(iSplitPos));
+			int iNumber;
+			return int.TryParse(s.Substring(iSplitPos), out iNumber) ? iNumber : -1;
 		}
 
 		// returns the part before the number at the end, or null if there is no such part

@@ -15,7 +15,7 @@ namespace StdLib.Text
 		/// <returns></returns>
 		static public DateTime ConvertTimeStdUTC(this string sTime)
 		{
-			return DateTime.ParseExact(sTime, "yyyy-MM-dd~HH-mm-ss.FFFFFFF", null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+			return DateTime.ParseExact(sTime, "yyyy-MM-dd~HH-mm-ss.FFFFFFF", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 		}
 
 		#region __STANDARD_FORMAT_TIME_CONVERSIONS__
@@ -46,7 +46,7 @@ namespace StdLib.Text
 				default: { sFormat = "yyyy-MM-dd~HH-mm-ss.ffffff"; break; }
 			}
 
-			return oTime.ToUniversalTime().ToString(sFormat);
+			return oTime.ToUniversalTime().ToString(sFormat, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>

@@ -58,6 +58,7 @@ namespace StdLib.Tests
             Assert.Throws<Exception>(() => new CfgList("x", new ArrayList { 1, 1 }, false));
             Assert.Throws<Exception>(() => new CfgList("x", new ArrayList { 1, new CfgList.NameKeyPair(2, "b") }, false));
             Assert.Throws<Exception>(() => new CfgList("x", new ArrayList { new CfgList.NameKeyPair(1, "a"), 2 }, false));
+            Assert.Contains("invalid type", Assert.Throws<Exception>(() => new CfgList("x", new ArrayList { 1, "two" }, false)).Message);
             Assert.Throws<Exception>(() => new CfgList("x", new ArrayList { (1 << 30) + 1 }, false));
             Assert.Throws<Exception>(() => Named(1, "a", 1, "b"));
             Exception oError = Assert.Throws<Exception>(() => Named(1, "a").KeyToIndex(2));

@@ -51,6 +51,7 @@ namespace StdLib.Tests
             Assert.Equal(0, StringUtil.GetSplitPosOfEndsOnNumber("17"));
             Assert.Null(StringUtil.GetPrefixBeforeEndingNumber("17"));
             Assert.Equal(-1, StringUtil.GetEndingNumber("item"));
+            Assert.Equal(-1, StringUtil.GetEndingNumber("log12345678901"));
         }
 
         [Fact]
@@ -60,6 +61,8 @@ namespace StdLib.Tests
             Assert.Equal("2020-01-02~03-04-05.67", oUtc.ToString(2));
             Assert.Equal("2020-01-02~03-04-05", oUtc.ToLocalTime().ToString(0));
             Assert.Equal(oUtc.AddMilliseconds(-8), oUtc.ToString(2).ConvertTimeStdUTC());
+            InThaiCulture(() => Assert.Equal("2020-01-02~03-04-05.67", oUtc.ToString(2)));
+            InThaiCulture(() => Assert.Equal(oUtc.AddMilliseconds(-8), "2020-01-02~03-04-05.67".ConvertTimeStdUTC()));
             Assert.Throws<Exception>(() => oUtc.ToString(7));
             TimeSpan oSpan = new TimeSpan(1, 2, 3, 4, 567);
             Assert.Equal("93784.567", oSpan.ToString(3));
